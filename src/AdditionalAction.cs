@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 using System.Security.Cryptography;
 using ObroVik.AddIns.Common.Windows;
-using ObroVik.AddIns.Common.Windows.Converting;
 
 namespace ObroVik.AddIns.ValuesConverter
 {

@@ -7,6 +7,7 @@ using ObroVik.AddIns.Common.XL;
 using ObroVik.AddIns.Common.Windows;
 using ObroVik.AddIns.Common;
 using ObroVik.AddIns.Templates;
+using Office = Microsoft.Office.Core;
 
 namespace ObroVik.AddIns.ValuesConverter
 {

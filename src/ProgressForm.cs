@@ -9,7 +9,7 @@ using DevExpress.Skins;
 using DevExpress.UserSkins;
 using System.Threading;
 
-namespace ObroVik.AddIns.ValuesConverter
+namespace ObroVik.AddIns.Templates
 {
 #region API
 
