@@ -8,6 +8,7 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -120,7 +121,7 @@ namespace ObroVik.AddIns.ValuesConverter.Host
                     sheet.get_Range(cell[0]).Value2 = double.TryParse(cell[1], NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? (object)number : cell[1];
                     break;
                 case "select": sheet.get_Range(rest).Select(); break;
-                case "sheet": ((Excel.WorksheetClass)FindSheet(rest) ?? excel.ActiveWorkbook.AddWorksheet(rest)).Activate(); break;
+                case "sheet": (excel.ActiveWorkbook.Sheets.OfType<Excel.WorksheetClass>().FirstOrDefault(s => s.Name == rest) ?? excel.ActiveWorkbook.AddWorksheet(rest)).Activate(); break;
                 case "chart": excel.ActiveWorkbook.AddChart(rest).Activate(); break;
                 case "open": excel.AddWorkbook(rest); break;
                 case "close": excel.ActiveWorkbook.Close(); break;
@@ -144,14 +145,6 @@ namespace ObroVik.AddIns.ValuesConverter.Host
         }
 
         #region Finding
-
-        private object FindSheet(string AName)
-        {
-            foreach (object sheet in excel.ActiveWorkbook.Sheets)
-                if (sheet is Excel.WorksheetClass && ((Excel.WorksheetClass)sheet).Name == AName)
-                    return sheet;
-            return null;
-        }
 
         private static string Plain(string ACaption)
         {
@@ -270,7 +263,7 @@ namespace ObroVik.AddIns.ValuesConverter.Host
             foreach (Control control in AParent.Controls)
             {
                 if (control.Visible && control.Text != "")
-                    output.WriteLine("  {0}{1}", control.Text, control.Enabled ? "" : " (disabled)");
+                    output.WriteLine("  {0}{1}", control.Text, control is ButtonBase && !control.Enabled ? " (disabled)" : "");
                 PrintTexts(control);
             }
         }

@@ -408,12 +408,25 @@ namespace ObroVik.XL
         }
     }
 
-    /// <summary>A task pane: a window of its own; Active while it is the active window.</summary>
+    /// <summary>
+    /// A task pane: a window of its own; Active while it is the active window. Its close button
+    /// hides it, so that it can be shown again.
+    /// </summary>
     public class ADXExcelTaskPane : Form
     {
         public bool Active
         {
             get { return ActiveForm == this; }
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
         }
     }
 
