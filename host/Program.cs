@@ -23,8 +23,10 @@ namespace ObroVik.AddIns.ValuesConverter.Host
         private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
         private readonly TextWriter output;
         private readonly Excel.ApplicationClass excel = new Excel.ApplicationClass();
+        private readonly Control invoker = new Control();
         private AddinModule module;
         private int depth;
+        private bool finished;
 
         [STAThread]
         private static void Main()
@@ -34,61 +36,60 @@ namespace ObroVik.AddIns.ValuesConverter.Host
 
         internal static void Run(TextReader AInput, TextWriter AOutput)
         {
-            Program program = new Program(AInput, AOutput);
-            using (program.StartTimer())
-            {
-                Application.Run();
-            }
+            new Program(AInput, AOutput);
+            Application.Run();
         }
 
         private Program(TextReader AInput, TextWriter AOutput)
         {
             output = AOutput;
+            invoker.CreateControl();
             Thread reader = new Thread(delegate()
             {
                 for (string line = AInput.ReadLine(); line != null; line = AInput.ReadLine())
+                {
                     lines.Add(line);
+                    Wake();
+                }
                 lines.CompleteAdding();
+                Wake();
             });
             reader.IsBackground = true;
             reader.Start();
         }
 
-        private System.Windows.Forms.Timer StartTimer()
+        private void Wake()
         {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            timer.Interval = 20;
-            timer.Tick += OnTick;
-            timer.Start();
-            return timer;
+            invoker.BeginInvoke(new MethodInvoker(OnWake));
         }
 
-        // Runs one line a tick. While a line runs, a timer of its own runs the next lines inside
-        // the loop of a modal window that the line opened.
-        private void OnTick(object sender, EventArgs e)
+        // Runs the next line. A line runs inside the loop of a modal window that the line before
+        // opened; while a line runs with no modal window open, the next one waits and tries again.
+        private void OnWake()
         {
             string line;
             if (depth > 0 && TopWindow() == null)
+            {
+                ThreadPool.QueueUserWorkItem(delegate { Thread.Sleep(20); Wake(); });
                 return;
+            }
             if (lines.TryTake(out line))
             {
                 depth++;
-                using (StartTimer())
+                try
                 {
-                    try
-                    {
-                        Execute(line.Trim());
-                    }
-                    catch (Exception exception)
-                    {
-                        output.WriteLine("error: " + exception.GetBaseException().Message);
-                    }
+                    Execute(line.Trim());
+                }
+                catch (Exception exception)
+                {
+                    output.WriteLine("error: " + exception.GetBaseException().Message);
                 }
                 depth--;
+                Wake();
             }
-            else if (lines.IsCompleted && depth == 0)
+            else if (lines.IsCompleted && depth == 0 && !finished)
             {
-                ((System.Windows.Forms.Timer)sender).Stop();
+                finished = true;
                 if (module != null)
                 {
                     module.OnBeginShutdown();

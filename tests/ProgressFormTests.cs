@@ -10,6 +10,11 @@ namespace ObroVik.AddIns.ValuesConverter.Tests
     /// <summary>The progress dialog API.</summary>
     public class ProgressFormTests
     {
+        public ProgressFormTests()
+        {
+            Session.Reset();
+        }
+
         private static ProgressForm Dialog()
         {
             return (ProgressForm)Control.FromHandle(ProgressForm.CurrentHandle);

@@ -9,12 +9,13 @@ namespace ObroVik.AddIns.ValuesConverter.Tests
     /// <summary>The rules the jobs rest on: conversion, ranges, Excel versions and the licence.</summary>
     public class RulesTests
     {
-        private readonly AddinModule module = new AddinModule();
+        private readonly AddinModule module;
         private readonly Excel.ApplicationClass excel = new Excel.ApplicationClass();
 
         public RulesTests()
         {
             Session.Reset();
+            module = new AddinModule();
             module.RootCollection = new DimensionClasses();
         }
 

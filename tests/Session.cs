@@ -18,14 +18,21 @@ namespace ObroVik.AddIns.ValuesConverter.Tests
     {
         internal const string SettingsKey = @"Software\ObroVik\Measurement Units Converter for Microsoft Excel";
         private static readonly string dataFile = Path.Combine(Consts.ProductDirectory, "Data", "Units.xml");
-        private static readonly string catalogue = File.ReadAllText(dataFile);
+        private static Control windowing;
 
         // The first start's About form is taken as done unless AFirstStart.
         internal static adxRegistry Reset(bool AFirstStart = false)
         {
+            // Mono's Windows Forms go on serving other threads only while the thread that first
+            // used them lives, so the tests' own thread uses them first.
+            if (windowing == null)
+            {
+                windowing = new Control();
+                windowing.CreateControl();
+            }
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\ObroVik", false);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\Excel\Addins", false);
-            File.WriteAllText(dataFile, catalogue);
+            File.Copy(Path.Combine(Consts.ProductDirectory, "Shipped", "Units.xml"), dataFile, true);
             adxRegistry settings = new adxRegistry(SettingsKey);
             if (!AFirstStart)
                 settings.FirstStart = false;
