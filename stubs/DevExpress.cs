@@ -86,9 +86,15 @@ namespace DevExpress.XtraEditors
         }
     }
 
+    /// <summary>A label that sizes itself to its text, as the real one does by default.</summary>
     public class LabelControl : Label
     {
         private readonly UserLookAndFeel lookAndFeel = new UserLookAndFeel();
+
+        public LabelControl()
+        {
+            AutoSize = true;
+        }
 
         public UserLookAndFeel LookAndFeel
         {
