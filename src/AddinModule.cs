@@ -1046,10 +1046,11 @@ namespace ObroVik.AddIns.ValuesConverter
                                     {
                                         newValue = RecalculateValue(currentVal, adxCommandBarComboBoxMeashurement.Text, adxCommandBarComboBoxFrom.Text, adxCommandBarComboBoxTo.Text);
                                     }
-                                    // Value2 is written back even when RecalculateValue returned
-                                    // the input unchanged, so text and empty cells are rewritten
-                                    // with their own value.
-                                    oCell.GetType().InvokeMember("Value2", System.Reflection.BindingFlags.SetProperty, null, oCell, new object[] { newValue });
+                                    // A formula cell is left as it is, so its formula is not
+                                    // replaced by a constant; other cells get Value2 back even when
+                                    // RecalculateValue returned the input unchanged.
+                                    if (!true.Equals(oCell.GetType().InvokeMember("HasFormula", System.Reflection.BindingFlags.GetProperty, null, oCell, new object[0])))
+                                        oCell.GetType().InvokeMember("Value2", System.Reflection.BindingFlags.SetProperty, null, oCell, new object[] { newValue });
                                 }
                             }
                         }

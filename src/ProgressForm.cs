@@ -175,7 +175,8 @@ public struct ProgressValueParams
 						pe.DataObj = dataObj;
 						OnProgressMethod(pe);
 					}
-					DialogResult = DialogResult.OK;
+					if (DialogResult != DialogResult.Cancel)
+						DialogResult = DialogResult.OK;
 				}
 			}
 		}
@@ -196,6 +197,7 @@ public struct ProgressValueParams
 		public static DialogResult DialogExecute(ProgressMethod progressMethod, bool showProgressDialog, object ADataObj)
 		{
 			CurrentHandle = IntPtr.Zero;
+			cancel = false;
 
 			// The method runs with no owner; CurrentHandle was just zeroed, so its progress
 			// updates go nowhere.
@@ -235,44 +237,49 @@ public struct ProgressValueParams
 			thread.Priority = ThreadPriority.Normal;
 			mutex.ReleaseMutex();
 
-			// With no dialog the thread is never started, so no terminate message is posted below
-			// and SendParam does nothing because CurrentHandle is zero.
-			if (!showProgressDialog)
+			try
 			{
-				if (progressMethod != null)
+				// With no dialog the thread is never started, so no terminate message is posted
+				// below and SendParam does nothing because CurrentHandle is zero.
+				if (!showProgressDialog)
 				{
-					using (ProgressValueArgs pe = new ProgressValueArgs(null))
+					if (progressMethod != null)
 					{
-						pe.DataObj = ADataObj;
-						progressMethod(pe);
+						using (ProgressValueArgs pe = new ProgressValueArgs(null))
+						{
+							pe.DataObj = ADataObj;
+							progressMethod(pe);
+						}
+					}
+				}
+				else
+				{
+					ee.Reset();
+					thread.Start();
+					// Blocks until the dialog thread has set CurrentHandle, so the first SendParam
+					// from progressMethod reaches the window instead of being dropped.
+					ee.WaitOne();
+
+					if (progressMethod != null)
+					{
+						using (ProgressValueArgs pe = new ProgressValueArgs(null))
+						{
+							pe.DataObj = ADataObj;
+							progressMethod(pe);
+						}
 					}
 				}
 			}
-			else
+			finally
 			{
-				ee.Reset();
-				thread.Start();
-				// Blocks until the dialog thread has set CurrentHandle, so the first SendParam
-				// from progressMethod reaches the window instead of being dropped.
-				ee.WaitOne();
-
-				if (progressMethod != null)
+				if (thread.ThreadState == ThreadState.Running)
 				{
-					using (ProgressValueArgs pe = new ProgressValueArgs(null))
-					{
-						pe.DataObj = ADataObj;
-						progressMethod(pe);
-					}
+					// The form belongs to the dialog thread, so it is closed by a posted message
+					// rather than touched from this thread.
+					MsgProgressCommand.PostMessage(ProgressForm.CurrentHandle, (System.IntPtr)ProgressCommand.cmdTerminateThread, System.IntPtr.Zero);
 				}
+				thread = null;
 			}
-
-			if (thread.ThreadState == ThreadState.Running)
-			{
-				// The form belongs to the dialog thread, so it is closed by a posted message
-				// rather than touched from this thread.
-				MsgProgressCommand.PostMessage(ProgressForm.CurrentHandle, (System.IntPtr)ProgressCommand.cmdTerminateThread, System.IntPtr.Zero);
-			}
-			thread = null;
 			return DialogResult.OK;
 		}
 

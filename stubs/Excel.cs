@@ -528,6 +528,12 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
+        /// <summary>The stand-in's cells hold values only, never formulas.</summary>
+        public object HasFormula
+        {
+            get { return false; }
+        }
+
         public string get_AddressLocal(object RowAbsolute, object ColumnAbsolute, XlReferenceStyle ReferenceStyle, object External, object RelativeTo)
         {
             List<string> parts = new List<string>();

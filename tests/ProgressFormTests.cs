@@ -49,6 +49,24 @@ namespace ObroVik.AddIns.ValuesConverter.Tests
             Assert.Equal("data", data);
         }
 
+        // A run cancelled on the dialog reports Cancel, and the next run starts uncancelled.
+        [Fact]
+        public void DialogExecuteReportsCancelAndTheNextRunStartsAfresh()
+        {
+            DialogResult cancelled = ProgressForm.DialogExecute(delegate(ProgressValueArgs e)
+            {
+                ((Button)Dialog().Controls.Find("cancelButton", false)[0]).PerformClick();
+            }, true, null);
+            bool seen = true;
+            DialogResult next = ProgressForm.DialogExecute(delegate(ProgressValueArgs e)
+            {
+                seen = e.Cancel;
+            }, true, null);
+            Assert.Equal(DialogResult.Cancel, cancelled);
+            Assert.False(seen);
+            Assert.Equal(DialogResult.OK, next);
+        }
+
         [Fact]
         public void DialogExecuteThreadPostsUpdatesAndTheClosingMessageEndsTheDialog()
         {
