@@ -709,8 +709,7 @@ namespace ObroVik.AddIns.ValuesConverter
                 return;
             }
 
-            bool result = false;
-            result = ActivateTaskPane(true);
+            bool result = ActivateTaskPane(true);
             if (result)
             {
                 ShowPanel();
@@ -812,9 +811,9 @@ namespace ObroVik.AddIns.ValuesConverter
 
         private void BuildTree(string ADimensionName)
         {
-            DimensionUnits unitsByName = RootCollection.GetUnitsByName(ADimensionName);
+            DimensionUnits units = RootCollection.GetUnitsByName(ADimensionName);
             ADXRibbonItem item = null;
-            if (unitsByName == null)
+            if (units == null)
                 return;
 
             adxRibbonComboBoxFrom.Items.Clear();
@@ -822,53 +821,53 @@ namespace ObroVik.AddIns.ValuesConverter
             int i;
             // Units are listed from the last to the first, so the combo boxes show them in reverse
             // collection order.
-            for (i = unitsByName.Count - 1; i >= 0; i--)
+            for (i = units.Count - 1; i >= 0; i--)
             {
                 item = new ADXRibbonItem();
-                if (unitsByName[i]._System != "")
+                if (units[i]._System != "")
                 {
                     // A unit with a system gets that system appended between the class delimiters,
                     // so units of the same name in different systems stay distinct.
-                    item.Caption = unitsByName[i]._Name + Consts.classDelimiterStart + unitsByName[i]._System + Consts.classDelimiterEnd;
+                    item.Caption = units[i]._Name + Consts.classDelimiterStart + units[i]._System + Consts.classDelimiterEnd;
                 }
                 else
                 {
-                    item.Caption = unitsByName[i]._Name;
+                    item.Caption = units[i]._Name;
                 }
                 adxRibbonComboBoxFrom.Items.Add(item);
                 adxCommandBarComboBoxFrom.Items.Add(item.Caption);
             }
             adxRibbonComboBoxTo.Items.Clear();
             adxCommandBarComboBoxTo.Items.Clear();
-            for (i = unitsByName.Count - 1; i >= 0; i--)
+            for (i = units.Count - 1; i >= 0; i--)
             {
                 item = new ADXRibbonItem();
-                if (unitsByName[i]._System != "")
+                if (units[i]._System != "")
                 {
-                    item.Caption = unitsByName[i]._Name + Consts.classDelimiterStart + unitsByName[i]._System + Consts.classDelimiterEnd;
+                    item.Caption = units[i]._Name + Consts.classDelimiterStart + units[i]._System + Consts.classDelimiterEnd;
                 }
                 else
                 {
-                    item.Caption = unitsByName[i]._Name;
+                    item.Caption = units[i]._Name;
                 }
                 adxRibbonComboBoxTo.Items.Add(item);
                 adxCommandBarComboBoxTo.Items.Add(item.Caption);
             }
             // The saved From and To units are looked up again, so a saved name no longer in the
             // catalogue clears the ribbon text.
-            DimensionUnit unitByName = unitsByName.GetUnitByName(unitsByName._ConvertFromUnit);
-            if (unitByName != null)
+            DimensionUnit fromUnit = units.GetUnitByName(units._ConvertFromUnit);
+            if (fromUnit != null)
             {
-                adxRibbonComboBoxFrom.Text = unitByName._Name;
-                adxCommandBarComboBoxFrom.Text = unitByName._Name;
+                adxRibbonComboBoxFrom.Text = fromUnit._Name;
+                adxCommandBarComboBoxFrom.Text = fromUnit._Name;
             }
             else
                 adxRibbonComboBoxFrom.Text = "";
-            DimensionUnit unit2 = unitsByName.GetUnitByName(unitsByName._ConvertToUnit);
-            if (unit2 != null)
+            DimensionUnit toUnit = units.GetUnitByName(units._ConvertToUnit);
+            if (toUnit != null)
             {
-                adxRibbonComboBoxTo.Text = unit2._Name;
-                adxCommandBarComboBoxTo.Text = unit2._Name;
+                adxRibbonComboBoxTo.Text = toUnit._Name;
+                adxCommandBarComboBoxTo.Text = toUnit._Name;
             }
             else
                 adxRibbonComboBoxTo.Text = "";
@@ -961,11 +960,11 @@ namespace ObroVik.AddIns.ValuesConverter
             DimensionUnits units = RootCollection.GetUnitsByName(MeasurementText);
             if (units != null)
             {
-                DimensionUnit unitByName = units.GetUnitByName(ToText);
+                DimensionUnit toUnit = units.GetUnitByName(ToText);
                 // The conversion is driven from the target unit, which converts the incoming value
                 // from the unit named by FromText.
-                if (unitByName != null)
-                    return unitByName.ConvertFrom(ANewValue, FromText);
+                if (toUnit != null)
+                    return toUnit.ConvertFrom(ANewValue, FromText);
             }
             return ANewValue;
         }
@@ -1037,7 +1036,7 @@ namespace ObroVik.AddIns.ValuesConverter
                                         // same area.
                                         break;
                                     }
-                                    object newValue = currentVal;
+                                    object newValue;
                                     if (pressed)
                                     {
                                         newValue = RecalculateValue(currentVal, adxRibbonComboBoxMeasurement.Text, adxRibbonComboBoxFrom.Text, adxRibbonComboBoxTo.Text);
