@@ -123,12 +123,10 @@ namespace ObroVik.AddIns.ValuesConverter
         /// </summary>
         internal string GenerateSupportMail() {
             string subjectProductName = "IxneNex.com Measurement Units Converter for Microsoft Excel";
-            string versionInfo = string.Empty;
-            string mailURL = string.Empty;
             Assembly CurrAsm = Assembly.GetExecutingAssembly();
             string version = CurrAsm.GetName().Version.ToString();
             bool av = this.ActivatedVersion;
-            mailURL = string.Format("mailto:{0}?subject={1}&body={2}",
+            return string.Format("mailto:{0}?subject={1}&body={2}",
             "support@units-converter.example",
             Uri.EscapeUriString(string.Format("{0} version {1}/{2}", subjectProductName, version + Consts.RegSuffixes[av], adxExcelUtils.Application.ProductVersion)),
             Uri.EscapeUriString(string.Format("{0} ({1})\n{2}{3} ({4}) {5}, {6}Locale - {7}\n{8}, User locale - {9}",
@@ -142,7 +140,6 @@ namespace ObroVik.AddIns.ValuesConverter
             adxExcelUtils.Application.excelCulture.EnglishName,
             System.Environment.OSVersion.VersionString,
             new System.Globalization.CultureInfo(WinAPI.GetUserDefaultLCID()).EnglishName)));
-            return mailURL;
         }
 
 
@@ -150,7 +147,7 @@ namespace ObroVik.AddIns.ValuesConverter
         /// The about form is modal and gets the same RegistratorInfo, including the helper object,
         /// which may be null.
         /// </summary>
-        internal DialogResult ShowAboutForm(bool firstStartCl) {
+        internal DialogResult ShowAboutForm(bool firstStart) {
             Assembly CurrAsm = Assembly.GetExecutingAssembly();
             string version = CurrAsm.GetName().Version.ToString();
 
