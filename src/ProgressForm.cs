@@ -59,7 +59,7 @@ public struct ProgressValueParams
 		internal static CustomAPIMessage MsgProgressCommand = new CustomAPIMessage("WM_VC_PROGRESSCOMMAND");
 		internal static Mutex mutex = new Mutex(false);
 		internal static IntPtr CurrentHandle = IntPtr.Zero;
-		internal static EventWaitHandle ee = new EventWaitHandle(false, EventResetMode.AutoReset);
+		internal static EventWaitHandle formReady = new EventWaitHandle(false, EventResetMode.AutoReset);
 		static Thread thread = null;
 		static bool cancel = false;
 
@@ -254,11 +254,11 @@ public struct ProgressValueParams
 				}
 				else
 				{
-					ee.Reset();
+					formReady.Reset();
 					thread.Start();
 					// Blocks until the dialog thread has set CurrentHandle, so the first SendParam
 					// from progressMethod reaches the window instead of being dropped.
-					ee.WaitOne();
+					formReady.WaitOne();
 
 					if (progressMethod != null)
 					{
@@ -294,7 +294,7 @@ public struct ProgressValueParams
 
 			// Signalled only after CurrentHandle is set, which is what the waiting caller relies
 			// on.
-			ee.Set();
+			formReady.Set();
 			progressForm.TopMost = true;
 			progressForm.ShowDialog();
 			CurrentHandle = IntPtr.Zero;
@@ -501,8 +501,7 @@ public struct ProgressValueParams
 		{
 			if (ProgressForm.CurrentHandle != IntPtr.Zero)
 			{
-				ProgressValueParams ps;
-				ps = new ProgressValueParams();
+				ProgressValueParams ps = new ProgressValueParams();
 				ps.Position = position;
 				ps.MaxValue = maxValue;
 				ps.Text = text;
