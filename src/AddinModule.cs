@@ -573,7 +573,7 @@ namespace ObroVik.AddIns.ValuesConverter
                     {
                         Reg.FirstStart = false;
                         adxThreadInfo.ShowAboutForm(false);
-                        ObroVik.AddIns.Common.adxHtmlHelp.ShowHelp(Path.Combine(Consts.ProductDirectory, Path.GetFileName(@"help.chm")), "/first-start.html");
+                        ObroVik.AddIns.Common.adxHtmlHelp.ShowHelp(Consts.HelpFilename, "/first-start.html");
                     }
                 }
             }
