@@ -56,7 +56,7 @@ namespace ObroVik.AddIns.ValuesConverter
         ADXExcelTaskPanesCollectionItem adxComboCollectionItem3;
         ADXCommandBarPopup adxCommandBarPopup1;
         ADXCommandBar adxCmBarConverter;
-        ADXCommandBarComboBox adxCommandBarComboBoxMeashurement;
+        ADXCommandBarComboBox adxCommandBarComboBoxMeasurement;
         ADXCommandBarComboBox adxCommandBarComboBoxFrom;
         ADXCommandBarComboBox adxCommandBarComboBoxTo;
         ADXCommandBarButton adxCommandBarButtonConvert;
@@ -88,7 +88,7 @@ namespace ObroVik.AddIns.ValuesConverter
             adxCommandBarPopup1 = new ADXCommandBarPopup(components);
             adxCommandBarButton2 = new ADXCommandBarButton(components);
             adxCmBarConverter = new ADXCommandBar(components);
-            adxCommandBarComboBoxMeashurement = new ADXCommandBarComboBox(components);
+            adxCommandBarComboBoxMeasurement = new ADXCommandBarComboBox(components);
             adxCommandBarComboBoxFrom = new ADXCommandBarComboBox(components);
             adxCommandBarComboBoxTo = new ADXCommandBarComboBox(components);
             adxCommandBarButtonConvert = new ADXCommandBarButton(components);
@@ -262,21 +262,21 @@ namespace ObroVik.AddIns.ValuesConverter
             // 
             adxCmBarConverter.CommandBarName = "Quick Converter";
             adxCmBarConverter.CommandBarTag = "b8a091fb-a4a7-4625-9015-d55534fb0e97";
-            adxCmBarConverter.Controls.Add(adxCommandBarComboBoxMeashurement);
+            adxCmBarConverter.Controls.Add(adxCommandBarComboBoxMeasurement);
             adxCmBarConverter.Controls.Add(adxCommandBarComboBoxFrom);
             adxCmBarConverter.Controls.Add(adxCommandBarComboBoxTo);
             adxCmBarConverter.Controls.Add(adxCommandBarButtonConvert);
             adxCmBarConverter.SupportedApps = ADXOfficeHostApp.ohaExcel;
             adxCmBarConverter.UpdateCounter = 13;
             // 
-            // adxCommandBarComboBoxMeashurement
+            // adxCommandBarComboBoxMeasurement
             // 
-            adxCommandBarComboBoxMeashurement.Caption = "Unit:";
-            adxCommandBarComboBoxMeashurement.ControlTag = "85da1a68-92fd-4a8c-b0cc-46872cb49242";
-            adxCommandBarComboBoxMeashurement.Style = ADXMsoComboStyle.adxMsoComboLabel;
-            adxCommandBarComboBoxMeashurement.UpdateCounter = 8;
-            adxCommandBarComboBoxMeashurement.Width = 150;
-            adxCommandBarComboBoxMeashurement.Change += new ADXChange_EventHandler(adxCommandBarComboBoxMeashurement_Change);
+            adxCommandBarComboBoxMeasurement.Caption = "Unit:";
+            adxCommandBarComboBoxMeasurement.ControlTag = "85da1a68-92fd-4a8c-b0cc-46872cb49242";
+            adxCommandBarComboBoxMeasurement.Style = ADXMsoComboStyle.adxMsoComboLabel;
+            adxCommandBarComboBoxMeasurement.UpdateCounter = 8;
+            adxCommandBarComboBoxMeasurement.Width = 150;
+            adxCommandBarComboBoxMeasurement.Change += new ADXChange_EventHandler(adxCommandBarComboBoxMeasurement_Change);
             // 
             // adxCommandBarComboBoxFrom
             // 
@@ -787,14 +787,14 @@ namespace ObroVik.AddIns.ValuesConverter
             // combo boxes list them in the same alphabetical order.
             strList.Sort();
             adxRibbonComboBoxMeasurement.Items.Clear();
-            adxCommandBarComboBoxMeashurement.Items.Clear();
+            adxCommandBarComboBoxMeasurement.Items.Clear();
             ADXRibbonItem item;
             for (i = 0; i < strList.Count; i++)
             {
                 item = new ADXRibbonItem();
                 item.Caption = strList[i];
                 adxRibbonComboBoxMeasurement.Items.Add(item);
-                adxCommandBarComboBoxMeashurement.Items.Add(strList[i]);
+                adxCommandBarComboBoxMeasurement.Items.Add(strList[i]);
             }
             string text = Reg.ActiveMeasurement;
             // With no saved measurement the first sorted name is used, which needs at least one
@@ -802,7 +802,7 @@ namespace ObroVik.AddIns.ValuesConverter
             if (text == "")
                 text = strList[0];
             adxRibbonComboBoxMeasurement.Text = text;
-            adxCommandBarComboBoxMeashurement.Text = text;
+            adxCommandBarComboBoxMeasurement.Text = text;
             // CommonMeasurementChange already builds the unit lists and saves the choice, so the
             // BuildTree call after it rebuilds the same lists a second time.
             CommonMeasurementChange(text);
@@ -887,12 +887,12 @@ namespace ObroVik.AddIns.ValuesConverter
             CommonMeasurementChange(text);
         }
 
-        private void adxCommandBarComboBoxMeashurement_Change(object sender)
+        private void adxCommandBarComboBoxMeasurement_Change(object sender)
         {
             if (!_userControl)
                 return;
 
-            CommonMeasurementChange(adxCommandBarComboBoxMeashurement.Text);
+            CommonMeasurementChange(adxCommandBarComboBoxMeasurement.Text);
         }
 
         private void ComboBoxFromChange(string MeasurementText, string text)
@@ -913,7 +913,7 @@ namespace ObroVik.AddIns.ValuesConverter
                 return;
             // The command bar passes its own measurement text, so the saved unit goes to whichever
             // measurement that bar shows, even if the ribbon shows another.
-            ComboBoxFromChange(adxCommandBarComboBoxMeashurement.Text, adxCommandBarComboBoxFrom.Text);
+            ComboBoxFromChange(adxCommandBarComboBoxMeasurement.Text, adxCommandBarComboBoxFrom.Text);
         }
 
         private void adxRibbonComboBoxFrom_OnChange(object sender, IRibbonControl Control, string text)
@@ -939,7 +939,7 @@ namespace ObroVik.AddIns.ValuesConverter
         {
             if (!_userControl)
                 return;
-            ComboBoxToChange(adxCommandBarComboBoxMeashurement.Text, adxCommandBarComboBoxTo.Text);
+            ComboBoxToChange(adxCommandBarComboBoxMeasurement.Text, adxCommandBarComboBoxTo.Text);
         }
 
         private void adxRibbonComboBoxTo_OnChange(object sender, IRibbonControl Control, string text)
@@ -1043,7 +1043,7 @@ namespace ObroVik.AddIns.ValuesConverter
                                     }
                                     else
                                     {
-                                        newValue = RecalculateValue(currentVal, adxCommandBarComboBoxMeashurement.Text, adxCommandBarComboBoxFrom.Text, adxCommandBarComboBoxTo.Text);
+                                        newValue = RecalculateValue(currentVal, adxCommandBarComboBoxMeasurement.Text, adxCommandBarComboBoxFrom.Text, adxCommandBarComboBoxTo.Text);
                                     }
                                     // A formula cell is left as it is, so its formula is not
                                     // replaced by a constant; other cells get Value2 back even when
